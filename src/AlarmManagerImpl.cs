@@ -8,7 +8,6 @@ using Common.Logging;
 using Utility.EventMgmt;
 using System.Xml;
 using System.Threading;
-using Spring.Threading;
 using Spring.Context.Support;
 using Spring.Context;
 using System.Diagnostics;
@@ -27,6 +26,7 @@ namespace AlarmMgmtService
         private DateTime StartDateTime;
         private DateTime EndDateTime;
         private int InternalSec;
+        private readonly ManualResetEvent Stopping = new ManualResetEvent(false);
 
 
         private ISecurityManager _SecurityMgr;
@@ -83,7 +83,7 @@ namespace AlarmMgmtService
         private int GetAlarmDataInternalSec()
         {
             XmlDocument doc = new XmlDocument();
-            doc.Load(System.Environment.CurrentDirectory + "\\Config\\AppFrameworkSettings.xml");
+            doc.Load(System.IO.Path.Combine(System.Environment.CurrentDirectory, "Config", "AppFrameworkSettings.xml"));
             XmlNode xn = null;
             XmlNodeList xnl = doc.DocumentElement.ChildNodes;
             xn = GetXmlNode(xnl, "sys_get_alarm_data_interval_sec");
@@ -93,14 +93,13 @@ namespace AlarmMgmtService
         }
 
         /// <summary>
-        /// Runs until the thread is aborted. Nothing is queried while no handler is registered, and
+        /// Runs until Dispose. Nothing is queried while no handler is registered, and
         /// the window does not move in that time.
         /// </summary>
         private void GetAlarmData()
         {
-            while (true)
+            while (!Stopping.WaitOne(InternalSec * 1000))
             {
-                Thread.Sleep(InternalSec * 1000);
                 if (HandlerMap.Count > 0)
                 {
                     DateTime tmpTime = StartDateTime;
@@ -180,7 +179,7 @@ namespace AlarmMgmtService
         #region IDisposable Members
 
         /// <summary>
-        /// Handler units are disposed before the polling thread is aborted. Any exception is only
+        /// Handler units are disposed before the polling loop is stopped. Any exception is only
         /// written to debug output.
         /// </summary>
         public void Dispose()
@@ -191,8 +190,7 @@ namespace AlarmMgmtService
                 {
                     epu.Dispose();
                 }
-                if (ThreadOfGetAlarmData != null && ThreadOfGetAlarmData.IsAlive)
-                    ThreadOfGetAlarmData.Abort();
+                Stopping.Set();
             }
             catch (Exception e)
             {   System.Diagnostics.Debug.WriteLine(e.Message);

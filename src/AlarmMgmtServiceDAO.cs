@@ -4,7 +4,6 @@ using System.Collections;
 using System.Data;
 using Spring.Data.Common;
 using Spring.Data.Generic;
-using Spring.Dao.Support;
 using Entities;
 using Utility;
 
@@ -186,8 +185,8 @@ namespace AlarmMgmtService
         }
 
         /// <summary>
-        /// Gives the starting point for polling. If the table is empty the scalar may be DBNull
-        /// rather than null, and Convert.ToDateTime throws on DBNull.
+        /// Gives the starting point for polling. If the table is empty the scalar is DBNull, and
+        /// the current time is given.
         /// </summary>
         public DateTime GetAlarmLastDateTime()
         {
@@ -195,7 +194,7 @@ namespace AlarmMgmtService
             IDbParametersBuilder parameterBuilder = this.CreateDbParametersBuilder();
             object ob = AdoTemplate.ExecuteScalar(CommandType.Text, sql,parameterBuilder.GetParameters());
 
-            if (ob != null)
+            if (ob != null && ob != DBNull.Value)
                 return Convert.ToDateTime(ob);
             else
                 return DateTime.Now;

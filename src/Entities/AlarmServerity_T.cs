@@ -1,0 +1,11 @@
+namespace Entities
+{
+    public enum AlarmServerity_T
+    {
+        CRITICAL,
+        MAJOR,
+        MINOR,
+        WARNING,
+        INDETERMINATE
+    }
+}

@@ -1,0 +1,7 @@
+namespace Entities
+{
+    public class AlarmType_T
+    {
+        public string Description { get; set; }
+    }
+}
