@@ -77,7 +77,7 @@ namespace AlarmMgmtService
         }
 
         /// <summary>
-        /// Reads the interval in seconds from Config\AppFrameworkSettings.xml under the working
+        /// Reads the interval in seconds from Config/AppFrameworkSettings.xml under the working
         /// directory. A missing node or a non-numeric value makes this throw.
         /// </summary>
         private int GetAlarmDataInternalSec()

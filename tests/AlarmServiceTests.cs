@@ -97,11 +97,10 @@ namespace AlarmMgmtService.Tests
             Assert.Null(Manager.RegisterAlarmEventHandler(firstHandler, "again"));
             EventProcessingUnit<AlarmData_T> unit = Manager.RegisterAlarmEventHandler(laterHandler, "later", 1, false);
             Manager.ProcessMessage(alarm);
-            Assert.Same(alarm, first.Take());
+            Assert.True(first.TryTake(out taken, 2000) && taken == alarm);
             Assert.False(later.TryTake(out taken, 300));
             unit.Start();
-            Assert.True(later.TryTake(out taken, 2000));
-            Assert.Same(alarm, taken);
+            Assert.True(later.TryTake(out taken, 2000) && taken == alarm);
 
             Assert.True(Manager.UnregisterAlarmEventHandler(firstHandler));
             Manager.UnregisterAlarmEventHandler(laterHandler);
