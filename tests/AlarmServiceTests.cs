@@ -24,9 +24,11 @@ namespace AlarmMgmtService.Tests
         public Database()
         {
             Exec("delete from alarminfo; delete from xtbm; delete from province; delete from territory");
-            Exec("insert into xtbm values ('ZY0801', 'Vendor One'), ('ZY0802', 'Vendor Two'), ('ZY08001', 'Long'), ('ZY0901', 'Other')");
-            Exec("insert into province values (1, 'North'), (2, 'South')");
-            Exec("insert into territory values (1, 101, 'Territory 101'), (1, 102, 'Territory 102'), (2, 201, 'Territory 201')");
+            Exec("insert into xtbm values ($1, $2), ($3, $4), ($5, $6), ($7, $8)",
+                "ZY0801", "Vendor One", "ZY0802", "Vendor Two", "ZY08001", "Long", "ZY0901", "Other");
+            Exec("insert into province values ($1, $2), ($3, $4)", 1, "North", 2, "South");
+            Exec("insert into territory values ($1, $2, $3), ($1, $4, $5), ($6, $7, $8)",
+                1, 101, "Territory 101", 102, "Territory 102", 2, 201, "Territory 201");
         }
 
         public static void Exec(string sql, params object[] values)
@@ -43,7 +45,7 @@ namespace AlarmMgmtService.Tests
         public static void InsertAlarm(string number, string type, string level, DateTime lastStart, string vendor, int territory)
         {
             Exec("insert into alarminfo (alarmnumber, objclass, alarmtype, alarmlevel, original_type, original_level, laststarttime, vendorid, territory_id, iscleared)" +
-                " values ($1, 'ne', $2, $3, $2, $3, $4, $5, $6, 1)", number, type, level, lastStart, vendor, territory);
+                " values ($1, $2, $3, $4, $3, $4, $5, $6, $7, $8)", number, "ne", type, level, lastStart, vendor, territory, (short)1);
         }
 
         public void Dispose()
@@ -148,7 +150,7 @@ namespace AlarmMgmtService.Tests
         public void WindowWithAnUnreadableRowGivesNull()
         {
             Database.Exec("delete from alarminfo");
-            Database.Exec("insert into alarminfo (alarmnumber, objclass, laststarttime) values ('no type', 'ne', $1)", Ten);
+            Database.Exec("insert into alarminfo (alarmnumber, objclass, laststarttime) values ($1, $2, $3)", "no type", "ne", Ten);
 
             Assert.Null(Dao.GetRecentAlarmData(Ten, Ten));
         }
