@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using Utility;
 using SecurityService;
 using Entities;
@@ -32,7 +33,7 @@ namespace AlarmMgmtService
         private ISecurityManager _SecurityMgr;
         private IAlarmMgmtServiceDAO _AlarmMgrDAO;
 
-        private IDictionary<EventConsumerHandler<AlarmData_T>, EventProcessingUnit<AlarmData_T>> HandlerMap = new Dictionary<EventConsumerHandler<AlarmData_T>, EventProcessingUnit<AlarmData_T>>();
+        private IDictionary<EventConsumerHandler<AlarmData_T>, EventProcessingUnit<AlarmData_T>> HandlerMap = new ConcurrentDictionary<EventConsumerHandler<AlarmData_T>, EventProcessingUnit<AlarmData_T>>();
 
 
         public AlarmManagerImpl()
@@ -103,14 +104,14 @@ namespace AlarmMgmtService
                 if (HandlerMap.Count > 0)
                 {
                     DateTime tmpTime = StartDateTime;
-                    // The window end is the start plus one interval. For example, a start of
-                    // 10:00:00 with a 30-second interval queries up to 10:00:30.
-                    EndDateTime = StartDateTime.AddSeconds(InternalSec);
-                    // The next window starts at the current time, not at the end of this window.
-                    StartDateTime = DateTime.Now;
+                    // The window runs from its start up to the current time.
+                    EndDateTime = DateTime.Now;
                     IList<AlarmData_T> lAlarm = _AlarmMgrDAO.GetRecentAlarmData(tmpTime, EndDateTime);
-                    // The DAO returns null when the query fails, so that poll is skipped.
+                    // The DAO returns null when the query fails; the window is then kept and read
+                    // again at the next poll.
                     if (lAlarm == null) continue;
+                    // The next window starts where this one ended.
+                    StartDateTime = EndDateTime;
                     foreach (AlarmData_T objAlarmData in lAlarm)
                     {
                         ProcessMessage(objAlarmData);

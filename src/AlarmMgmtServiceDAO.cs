@@ -58,12 +58,11 @@ namespace AlarmMgmtService
             Alarm.SmallObject = DataReaderHelper.GetStrIfNotNull(3, IReader);
             Alarm.AlarmObject = DataReaderHelper.GetStrIfNotNull(4, IReader);
             Alarm.ObjectFriendlyName = DataReaderHelper.GetStrIfNotNull(5, IReader);
-            // ToUpper throws if the helper returns null for a null column.
-            Alarm.ObjClass = DataReaderHelper.GetStrIfNotNull(6, IReader).ToUpper();
+            // A null column stays null.
+            Alarm.ObjClass = DataReaderHelper.GetStrIfNotNull(6, IReader)?.ToUpper();
             Alarm.AlarmText = DataReaderHelper.GetStrIfNotNull(7, IReader);
             Alarm.AlarmCounter = DataReaderHelper.GetInt32IfNotNull(8, IReader);
-            // The type, level and original-level parsers call string methods on their input, so a
-            // null column makes them throw.
+            // The type, level and original-level parsers give their default label for a null column.
             Alarm.AlarmType.Description = AnalysisAlarmType(DataReaderHelper.GetStrIfNotNull(9, IReader));
             Alarm.AlarmLevel = AnalysisAlarmLevel(DataReaderHelper.GetStrIfNotNull(10, IReader));
             Alarm.AlarmCauseName = DataReaderHelper.GetStrIfNotNull(11, IReader);
@@ -118,7 +117,7 @@ namespace AlarmMgmtService
 
         private string AnalysisAlarmType(string str)
         {
-            switch (str.ToUpper().Trim())
+            switch (str?.ToUpper().Trim())
             {
                 case "UNKNOWN":
                     return "未知告警";
@@ -144,7 +143,7 @@ namespace AlarmMgmtService
         //转换告警级别
         private AlarmServerity_T AnalysisAlarmLevel(string str)
         {
-            string tmp = str.ToLower().Trim();
+            string tmp = str?.ToLower().Trim();
             switch (tmp)
             {
                 case "critical":
@@ -166,7 +165,7 @@ namespace AlarmMgmtService
         /// </summary>
         private string AnalysisAlarmLevelChinaName(string str)
         {
-            string tmp = str.ToLower().Trim();
+            string tmp = str?.ToLower().Trim();
             switch (tmp)
             {
                 case "critical":

@@ -73,13 +73,16 @@ namespace AlarmMgmtService.Tests
         public void PolledAlarmReachesTheHandlerWithItsLabels()
         {
             Database.Exec("delete from alarminfo");
+            Database.InsertAlarm("old", "EQUIPMENT", "major", DateTime.Now.AddHours(-1), "ZY0801", 101);
             BlockingCollection<AlarmData_T> got = new BlockingCollection<AlarmData_T>();
             EventConsumerHandler<AlarmData_T> handler = got.Add;
             Manager.InitMessage();
             Manager.RegisterAlarmEventHandler(handler, "poll");
+            // Stored more than one interval after the newest old alarm, and before the first poll.
             Database.InsertAlarm("P1", "EQUIPMENT", "major", DateTime.Now, "ZY0801", 101);
             AlarmData_T alarm;
-            bool delivered = got.TryTake(out alarm, 12000);
+            bool delivered;
+            while ((delivered = got.TryTake(out alarm, 12000)) && alarm.AlarmNumber != "P1") { }
             Manager.UnregisterAlarmEventHandler(handler);
 
             Assert.True(delivered);
@@ -108,6 +111,63 @@ namespace AlarmMgmtService.Tests
             Manager.UnregisterAlarmEventHandler(laterHandler);
             Manager.ProcessMessage(alarm);
             Assert.False(first.TryTake(out taken, 300) || later.TryTake(out taken, 0));
+        }
+
+        [Fact]
+        public void FailedPollKeepsItsWindowForTheNextPoll()
+        {
+            FailingOnceDao dao = new FailingOnceDao();
+            AlarmManagerImpl manager = new AlarmManagerImpl();
+            manager.AlarmMgrDAO = dao;
+            manager.RegisterAlarmEventHandler(delegate(AlarmData_T a) { }, "failing");
+            manager.InitMessage();
+            SpinWait.SpinUntil(() => dao.Starts.Count >= 2, 15000);
+            manager.Dispose();
+
+            Assert.Equal(new[] { Ten, Ten }, dao.Starts.Take(2));
+        }
+
+        [Fact]
+        public void HandlersChangingDuringDeliveryLoseNoAlarmForTheOthers()
+        {
+            AlarmManagerImpl manager = new AlarmManagerImpl();
+            EventConsumerHandler<AlarmData_T> churning = delegate(AlarmData_T a) { };
+            int count = 0;
+            manager.RegisterAlarmEventHandler(churning, "churning", 1, false);
+            manager.RegisterAlarmEventHandler(delegate(AlarmData_T a) { Interlocked.Increment(ref count); }, "steady");
+            bool done = false;
+            Thread churn = new Thread(() =>
+            {
+                while (!Volatile.Read(ref done))
+                {
+                    manager.UnregisterAlarmEventHandler(churning);
+                    manager.RegisterAlarmEventHandler(churning, "churning", 1, false);
+                }
+            });
+            churn.Start();
+            for (int i = 0; i < 100000; i++) manager.ProcessMessage(new AlarmData_T());
+            Volatile.Write(ref done, true);
+            churn.Join();
+            SpinWait.SpinUntil(() => Volatile.Read(ref count) >= 100000, 5000);
+            manager.Dispose();
+
+            Assert.Equal(100000, count);
+        }
+
+        private class FailingOnceDao : IAlarmMgmtServiceDAO
+        {
+            public readonly ConcurrentQueue<DateTime> Starts = new ConcurrentQueue<DateTime>();
+
+            public IList<AlarmData_T> GetRecentAlarmData(DateTime dtStart, DateTime dtEnd)
+            {
+                Starts.Enqueue(dtStart);
+                return Starts.Count == 1 ? null : new List<AlarmData_T>();
+            }
+
+            public DateTime GetAlarmLastDateTime()
+            {
+                return Ten;
+            }
         }
 
         [Fact]
@@ -147,12 +207,14 @@ namespace AlarmMgmtService.Tests
         }
 
         [Fact]
-        public void WindowWithAnUnreadableRowGivesNull()
+        public void WindowReadsARowWithoutClassTypeOrLevelWithDefaultLabels()
         {
             Database.Exec("delete from alarminfo");
-            Database.Exec("insert into alarminfo (alarmnumber, objclass, laststarttime) values ($1, $2, $3)", "no type", "ne", Ten);
+            Database.Exec("insert into alarminfo (alarmnumber, laststarttime) values ($1, $2)", "bare", Ten);
 
-            Assert.Null(Dao.GetRecentAlarmData(Ten, Ten));
+            AlarmData_T alarm = Dao.GetRecentAlarmData(Ten, Ten).Single();
+            Assert.Equal(("bare", null, "其他告警", AlarmServerity_T.INDETERMINATE, "其他告警", "其他"),
+                (alarm.AlarmNumber, alarm.ObjClass, alarm.AlarmType.Description, alarm.AlarmLevel, alarm.Original_Type_Description, alarm.Original_Level));
         }
 
         [Fact]
