@@ -26,7 +26,7 @@ namespace AlarmMgmtService
         private Thread ThreadOfGetAlarmData;
         private DateTime StartDateTime;
         private DateTime EndDateTime;
-        private int InternalSec;
+        private int IntervalSec;
         private readonly ManualResetEvent Stopping = new ManualResetEvent(false);
 
 
@@ -47,7 +47,7 @@ namespace AlarmMgmtService
         public void InitMessage()
         {
             // 读取检测告警的周期
-            InternalSec = GetAlarmDataInternalSec();
+            IntervalSec = GetAlarmDataIntervalSec();
             this.StartDateTime = _AlarmMgrDAO.GetAlarmLastDateTime(); //取数据库中最近一条告警记录的时间
             ThreadOfGetAlarmData = new Thread(new ThreadStart(GetAlarmData));
             ThreadOfGetAlarmData.Start();
@@ -81,7 +81,7 @@ namespace AlarmMgmtService
         /// Reads the interval in seconds from Config/AppFrameworkSettings.xml under the working
         /// directory. A missing node or a non-numeric value makes this throw.
         /// </summary>
-        private int GetAlarmDataInternalSec()
+        private int GetAlarmDataIntervalSec()
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(System.IO.Path.Combine(System.Environment.CurrentDirectory, "Config", "AppFrameworkSettings.xml"));
@@ -99,7 +99,7 @@ namespace AlarmMgmtService
         /// </summary>
         private void GetAlarmData()
         {
-            while (!Stopping.WaitOne(InternalSec * 1000))
+            while (!Stopping.WaitOne(IntervalSec * 1000))
             {
                 if (HandlerMap.Count > 0)
                 {

@@ -12,7 +12,7 @@ namespace AlarmMgmtService
 {
     public class AlarmMgmtServiceDAO : AdoDaoSupport, IAlarmMgmtServiceDAO
     {
-        #region IAlarmMgrDAO成员
+        #region IAlarmMgmtServiceDAO成员
 
 
         /// <summary>

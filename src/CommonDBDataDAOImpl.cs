@@ -72,7 +72,7 @@ namespace AlarmMgmtService
             public void ProcessRow(IDataReader reader)
             {
                 // Throws if the territory id column is null.
-                int i = Convert.ToInt32(reader.GetValue(1));
+                int territory_id = Convert.ToInt32(reader.GetValue(1));
 
                 Territory_T ot = new Territory_T();
                 ot.PROV_ID = DataReaderHelper.GetInt32IfNotNull(0, reader);
@@ -80,9 +80,9 @@ namespace AlarmMgmtService
                 ot.TERRITORY_NAME = DataReaderHelper.GetStrIfNotNull(2, reader);
 
 
-                if (!_KeyValueMap.ContainsKey(i.ToString()))
+                if (!_KeyValueMap.ContainsKey(territory_id.ToString()))
                 {
-                    _KeyValueMap.Add(i.ToString(), ot);
+                    _KeyValueMap.Add(territory_id.ToString(), ot);
                 }
             }
 
@@ -90,7 +90,7 @@ namespace AlarmMgmtService
         }
 
         #endregion
-        #region ICommonDBData Members
+        #region ICommonDBDataDAO Members
         /// <summary>
         /// Runs one extra territory query for each province. A duplicate province id throws on Add.
         /// </summary>
@@ -127,7 +127,7 @@ namespace AlarmMgmtService
             IDbParametersBuilder builder = base.CreateDbParametersBuilder();
             builder.Create().Name(":prov_id").Type(DbType.Int32).Value(provID);
 
-            return AdoTemplate.QueryWithRowMapperDelegate<Territory_T>(CommandType.Text, sql, delegate(IDataReader IReader, int Amount)
+            return AdoTemplate.QueryWithRowMapperDelegate<Territory_T>(CommandType.Text, sql, delegate(IDataReader IReader, int rownum)
             {
                 Territory_T tt = new Territory_T();
                 tt.PROV_ID = provID;
