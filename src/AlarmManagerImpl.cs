@@ -85,9 +85,7 @@ namespace AlarmMgmtService
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(System.IO.Path.Combine(System.Environment.CurrentDirectory, "Config", "AppFrameworkSettings.xml"));
-            XmlNode xn = null;
-            XmlNodeList xnl = doc.DocumentElement.ChildNodes;
-            xn = GetXmlNode(xnl, "sys_get_alarm_data_interval_sec");
+            XmlNode xn = GetXmlNode(doc.DocumentElement.ChildNodes, "sys_get_alarm_data_interval_sec");
 
             return int.Parse(xn.Attributes["value"].Value);
 
@@ -103,10 +101,9 @@ namespace AlarmMgmtService
             {
                 if (HandlerMap.Count > 0)
                 {
-                    DateTime tmpTime = StartDateTime;
                     // The window runs from its start up to the current time.
                     EndDateTime = DateTime.Now;
-                    IList<AlarmData_T> lAlarm = _AlarmMgrDAO.GetRecentAlarmData(tmpTime, EndDateTime);
+                    IList<AlarmData_T> lAlarm = _AlarmMgrDAO.GetRecentAlarmData(StartDateTime, EndDateTime);
                     // The DAO returns null when the query fails; the window is then kept and read
                     // again at the next poll.
                     if (lAlarm == null) continue;

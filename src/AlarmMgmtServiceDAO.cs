@@ -143,8 +143,7 @@ namespace AlarmMgmtService
         //转换告警级别
         private AlarmServerity_T AnalysisAlarmLevel(string str)
         {
-            string tmp = str?.ToLower().Trim();
-            switch (tmp)
+            switch (str?.ToLower().Trim())
             {
                 case "critical":
                     return AlarmServerity_T.CRITICAL;
@@ -165,8 +164,7 @@ namespace AlarmMgmtService
         /// </summary>
         private string AnalysisAlarmLevelChinaName(string str)
         {
-            string tmp = str?.ToLower().Trim();
-            switch (tmp)
+            switch (str?.ToLower().Trim())
             {
                 case "critical":
                     return "紧急告警";

@@ -99,9 +99,7 @@ namespace AlarmMgmtService
             string sql = "select pro_id,pro_name from province order by pro_name";
             Dictionary<int, Province_T> _KeyValueMap = new Dictionary<int, Province_T>();
 
-            IList<Province_T> list = new List<Province_T>();
-
-            list = AdoTemplate.QueryWithRowMapperDelegate<Province_T>(CommandType.Text, sql, delegate(IDataReader IReader, int rownum)
+            AdoTemplate.QueryWithRowMapperDelegate<Province_T>(CommandType.Text, sql, delegate(IDataReader IReader, int rownum)
             {
                 int pro_id = System.Convert.ToInt32(IReader.GetValue(0).ToString());
 
